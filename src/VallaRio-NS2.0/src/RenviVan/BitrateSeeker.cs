@@ -27,7 +27,9 @@ namespace Peak.Can.Bitrate
                 options.SynchronizationJumpWidth,
                 options.TargetedFrequencies,
                 options.FilterBy)
-        { }
+        {
+            this.BitrateTolerance = options.BitrateTolerance;
+        }
 
         /// <summary>
         /// Creates a new instance of the <see cref="BitrateSeeker"/> class

@@ -96,9 +96,6 @@ namespace Peak.Can.Bitrate
             this.DataFilterBy = dataFilterOptions;
             this.ArbitrationBitrateTolerance = arbitrationBitrateTolerance;
             this.DataBitrateTolerance = dataBitratetolerance;
-            this.AllowArbitrationTolerance = false;
-            this.AllowDataTolerance = false;
-            this.DataFilterBy = FilterOptions.None;
         }
 
         #endregion
@@ -328,6 +325,8 @@ namespace Peak.Can.Bitrate
                     "The given value is outside the limits (min: 0.00 - max: 99.99)");
 
             this.m_ArbitrationTolerance = value;
+            if (value != 0)
+                this.AllowArbitrationTolerance = true;
         }
 
         /// <summary>Set the value for the <see cref="P:DataBitrateTolerance"/> property/></summary>
@@ -339,6 +338,8 @@ namespace Peak.Can.Bitrate
                     "The given value is outside the limits (min: 0.00 - max: 99.99)");
 
             this.m_DataTolerance = value;
+            if (value != 0)
+                this.AllowDataTolerance = true;
         }
 
 
