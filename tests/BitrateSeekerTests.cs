@@ -8,7 +8,7 @@ namespace Peak.Can.Bitrate.Tests
 {
     public class BitrateSeekerTests
     {
-        private static double SamplePoint(SingleBitrate br)
+        internal static double SamplePoint(SingleBitrate br)
         {
             return (1d + br.TSEG1) * 100 / (1 + br.TSEG1 + br.TSEG2);
         }

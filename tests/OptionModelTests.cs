@@ -39,7 +39,7 @@ namespace Peak.Can.Bitrate.Tests
             };
             CanFDBitrate[] pairs = new BitrateSeekerFD(options).LookUpFD();
             Assert.NotEmpty(pairs);
-            Assert.All(pairs.Select(p => p.Data), br => Assert.InRange((1d + br.TSEG1) * 100 / (1 + br.TSEG1 + br.TSEG2), 70, 80));
+            Assert.All(pairs.Select(p => p.Data), br => Assert.InRange(BitrateSeekerTests.SamplePoint(br), 70, 80));
         }
     }
 }
