@@ -122,24 +122,24 @@ namespace Peak.Can.Bitrate
             double maxBitRate = this.TargetedBitsPerSecond + (this.TargetedBitsPerSecond * (usedTolerance / 100F));
 
             // Process all available frequencies
-            foreach (ClockFrequency szActFreq in Enum.GetValues(typeof(ClockFrequency)))
+            foreach (ClockFrequency frequency in Enum.GetValues(typeof(ClockFrequency)))
             {
-                // sj1asserts that the frequency value is inside the limits of the
+                // asserts that the frequency value is inside the limits of the
                 // selected operation mode
-                if ((uint)szActFreq < limits.MinimumFrequency || (uint)szActFreq > limits.MaximumFrequency)
+                if ((uint)frequency < limits.MinimumFrequency || (uint)frequency > limits.MaximumFrequency)
                     continue;
 
-                // If a defined set of frequencies has been defined, jump uint
-                //the current item's value is not part of the set
+                // If a defined set of frequencies has been defined, jump if
+                // the current item's value is not part of the set
                 if ((this.FilterBy & FilterOptions.Frequency) == FilterOptions.Frequency &&
-                    !this.RequiredFrequencies.Contains(szActFreq))
+                    !this.RequiredFrequencies.Contains(frequency))
                     continue;
 
                 // Calculates the best CAN Clock frequency for the given bit rate.
                 // For this, a first approximation is made using the maximum
                 // and minimum values for the bit rate.
-                minimumBRP = (uint)Math.Ceiling((uint)szActFreq / maxBitRate);
-                maximumBRP = (uint)Math.Floor((uint)szActFreq / minBitRate);
+                minimumBRP = (uint)Math.Ceiling((uint)frequency / maxBitRate);
+                maximumBRP = (uint)Math.Floor((uint)frequency / minBitRate);
 
                 // The minumum BRP obtained via division could be bigger than the 
                 // maximum BRP also obtained via division. So, the smallest between
@@ -200,7 +200,7 @@ namespace Peak.Can.Bitrate
 
                             // builds a new Bit Rate setting from all calculated values
                             SingleBitrate newBr = new SingleBitrate(this.m_Mode,
-                                szActFreq,
+                                frequency,
                                 iBRP,
                                 iTSEG1,
                                 iTSEG2,
@@ -255,7 +255,7 @@ namespace Peak.Can.Bitrate
         }
 
         /// <summary>
-        /// Checks if the generated bit rate equals a standard bit rate value using the8 BTR0BTR1 values
+        /// Checks if the generated bit rate equals a standard bit rate value using the BTR0BTR1 values
         /// </summary>
         private bool CheckForStandardCanBitrate(SingleBitrate foundBr, out SingleBitrate stdBr)
         {
@@ -364,7 +364,7 @@ namespace Peak.Can.Bitrate
         public int TargetedBitsPerSecond { get; set; }
 
         /// <summary>
-        /// Gets the calculation mode of the bectrum
+        /// Gets the calculation mode of the seeker
         /// </summary>
         public BitrateType Mode
         {
