@@ -133,9 +133,9 @@ namespace Peak.Can.Bitrate
             SingleBitrate[] data;
 
             // Prepare a list where to all found options will be added
-            System.Collections.Generic.List<CanFDBitrate> found = new System.Collections.Generic.List<CanFDBitrate>(); ;
+            System.Collections.Generic.List<CanFDBitrate> found = new System.Collections.Generic.List<CanFDBitrate>();
             // Seek all possible arbitration phase bit rates
-            BitrateSeeker sa = new BitrateSeeker(0, BitrateType.Default, 75, 85, 8, 385, uint.MaxValue, null, FilterOptions.None);
+            BitrateSeeker sa = new BitrateSeeker(0, BitrateType.Default, 75, 85, 8, CalculationLimits.ArbitrationPhase.MaximumTimeQuanta, uint.MaxValue, null, FilterOptions.None);
             sa.RequiredFrequencies = this.TargetedFrequencies;
             sa.AllowTolerance = this.AllowArbitrationTolerance;
             sa.BitrateTolerance = this.AllowArbitrationTolerance ? this.ArbitrationBitrateTolerance : 0;
@@ -165,7 +165,7 @@ namespace Peak.Can.Bitrate
             // Now, combines arbitration and data phase information
             // For this, all prescaler values of the arbitration phase will be compared with 
             // all prescalers of the Data phase
-            for (uint iBRP = 1; iBRP <= 1024; iBRP++)
+            for (uint iBRP = 1; iBRP <= CalculationLimits.ArbitrationPhase.MaximumPrescaler; iBRP++)
             {
                 // Prescaler of arbitration phase
                 SingleBitrate[] candidatesArbitration = (from bitrate in arbitration

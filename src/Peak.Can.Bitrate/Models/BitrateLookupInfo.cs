@@ -17,7 +17,7 @@ namespace Peak.Can.Bitrate.Models
             this.MinimumSamplePoint = 75d;
             this.MaximumSamplePoint = 85d;
             this.MinimumQuantumCount = 3;
-            this.MaximumQuantumCount = 385;
+            this.MaximumQuantumCount = CalculationLimits.ArbitrationPhase.MaximumTimeQuanta;
             this.SynchronizationJumpWidth = CalculationLimits.ArbitrationPhase.MaximumSynchronizationJumpWidth;
         }
 
@@ -96,7 +96,7 @@ namespace Peak.Can.Bitrate.Models
             this.ArbitrationMinimumSamplePoint = 75d;
             this.ArbitrationMaximumSamplePoint = 85d;
             this.ArbitrationMinimumQuantumCount = 3;
-            this.ArbitrationMaximumQuantumCount = 385;
+            this.ArbitrationMaximumQuantumCount = CalculationLimits.ArbitrationPhase.MaximumTimeQuanta;
             this.ArbitrationSynchronizationJumpWidth = CalculationLimits.ArbitrationPhase.MaximumSynchronizationJumpWidth;
             this.DataMinimumSamplePoint = 75d;
             this.DataMaximumSamplePoint = 85d;
